@@ -16,6 +16,7 @@ namespace Syvenor.HexOrTextInputBox
     {
         private bool m_AllCharactersPrintable = false;
         private bool m_TextChanged = false;
+        private bool m_TextOnly = true;
 
         private IContainer components = null;
         private HexBox hexBox1;
@@ -95,12 +96,13 @@ namespace Syvenor.HexOrTextInputBox
 
         public bool TextOnly
         {
-            // This returns the text box's effective visibility, which WinForms reports as false
-            // while this control or its parent form is hidden. Value and the TextOnly setter rely
-            // on it.
-            get { return textBox1.Visible; }
+            // This returns the view that the setter chose (the text view at the start, as the
+            // designer shows the text box), also while this control or its parent form is hidden.
+            // Value relies on it.
+            get { return m_TextOnly; }
             set
             {
+                m_TextOnly = value;
                 hexBox1.Visible = !value;
                 textBox1.Visible = value;
 
@@ -366,6 +368,14 @@ namespace Syvenor.HexOrTextInputBox
             this.ResumeLayout(false);
             this.PerformLayout();
         }
+    }
+
+    public enum TextEncoding
+    {
+        Unicode,
+        ASCII,
+        BigEndianUnicode,
+        UTF8
     }
 
     public class TextValueChangedEventArgs

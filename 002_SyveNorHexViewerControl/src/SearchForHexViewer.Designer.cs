@@ -27,7 +27,7 @@ namespace SyveNor.HexViewerControl
             InitializeComponent();
             this.TopMost = true;
             this.hexOrTextInputBoxExtended1.BytesPerLine = 16;
-            this.hexOrTextInputBoxExtended1.Encoding = TextEncoding.Utf8;
+            this.hexOrTextInputBoxExtended1.Encoding = TextEncoding.UTF8;
             this.hexOrTextInputBoxExtended1.SequenceToSearchFor = new byte[] { };
         }
 
@@ -380,7 +380,7 @@ namespace SyveNor.HexViewerControl
             this.hexOrTextInputBoxExtended1.BytesPerLine = 8;
             this.hexOrTextInputBoxExtended1.CaseSensitiveSearch = true;
             this.hexOrTextInputBoxExtended1.Dock = System.Windows.Forms.DockStyle.Top;
-            this.hexOrTextInputBoxExtended1.Encoding = Syvenor.HexOrTextInputBox.TextEncoding.Utf8;
+            this.hexOrTextInputBoxExtended1.Encoding = Syvenor.HexOrTextInputBox.TextEncoding.UTF8;
             this.hexOrTextInputBoxExtended1.Location = new System.Drawing.Point(9, 9);
             this.hexOrTextInputBoxExtended1.Name = "hexOrTextInputBoxExtended1";
             this.hexOrTextInputBoxExtended1.SequenceToSearchFor = new byte[0];

@@ -56,6 +56,8 @@ namespace HexViewerTests
                 Click(dialog, "buttonFind");
                 Assert.Equal("No match found", Result(dialog));
                 Assert.Equal(Cursors.Default, dialog.Cursor);
+                Click(dialog, "buttonFind");
+                Assert.Equal("Found at 00000002", Result(dialog));
 
                 Click(dialog, "buttonClose");
                 Assert.True(dialog.IsDisposed);

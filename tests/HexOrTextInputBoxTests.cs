@@ -118,17 +118,15 @@ namespace HexViewerTests
                 Assert.True(Ui.Find<TextBox>(box).Focused);
 
                 box.TextOnly = false;
-                box.Value = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+                box.Value = new byte[] { 1, 2, 3 };
                 HexBox hexBox = Ui.Find<HexBox>(box);
                 box.FocusHexBox();
                 Assert.True(hexBox.Focused);
-                Ui.Key(hexBox, Keys.Down);
-                Assert.Equal(2, hexBox.CurrentLine);
+                Ui.Type(hexBox, "ff");
 
                 box.ReSetRowLinePosition();
-                Assert.Equal(1, hexBox.CurrentLine);
-                Ui.Type(hexBox, "ff");
-                Assert.Equal(0xFF, box.Value[0]);
+                Ui.Type(hexBox, "ee");
+                Assert.Equal(new byte[] { 0xEE, 2, 3 }, box.Value);
             }
         }
     }

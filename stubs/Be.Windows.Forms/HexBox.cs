@@ -138,12 +138,6 @@ namespace Be.Windows.Forms
             ScrollTo(m_topRow);
         }
 
-        protected override void OnMouseWheel(MouseEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            ScrollTo(m_topRow - e.Delta / 40);
-        }
-
         // The left edges of the hex column and the string column, and the width of one character.
         private void GetColumns(Graphics g, out float hexLeft, out float stringLeft, out float charWidth)
         {

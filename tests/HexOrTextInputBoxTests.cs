@@ -73,9 +73,10 @@ namespace HexViewerTests
         }
 
         [Fact]
-        public void TextViewValueShowsPrintableBytesAndReadsOneBytePerChar()
+        public void TextViewValueShowsPrintableBytesAndReadsTheEncodedText()
         {
             HexOrTextInputBox box = new HexOrTextInputBox();
+            box.Encoding = TextEncoding.UTF8;
             using (Form form = new Form())
             {
                 form.Controls.Add(box);
@@ -84,7 +85,7 @@ namespace HexViewerTests
                 form.Show();
                 Assert.Equal("H.\n", box.TextValue);
                 box.TextValue = "A\u20AC";
-                Assert.Equal(new byte[] { 0x41, 0xAC }, box.Value);
+                Assert.Equal(new byte[] { 0x41, 0xE2, 0x82, 0xAC }, box.Value);
             }
         }
 

@@ -181,6 +181,7 @@ namespace Syvenor.HexOrTextInputBox
 
                         hexBox1.ByteProvider.ApplyChanges();
                         hexBox1.Invalidate();
+                        m_TextChanged = false;
                     }
                 }
             }
@@ -200,13 +201,8 @@ namespace Syvenor.HexOrTextInputBox
 
                 if (this.TextOnly == true)
                 {
-                    Bytes = new byte[textBox1.Text.Length];
-                    for (int i = 0; i < textBox1.Text.Length; i++)
-                    {
-                        // Each char becomes one byte by keeping its low 8 bits, whatever Encoding
-                        // is set. For example, 'A' (0x41) gives 0x41 and U+20AC gives 0xAC.
-                        Bytes[i] = (byte)textBox1.Text[i];
-                    }
+                    // The text is encoded through Encoding, as switching to the hex view does.
+                    Bytes = HexOrTextInputBoxExtended.GetEncoding(m_TextEncoding).GetBytes(textBox1.Text);
                 }
                 else
                 {

@@ -117,7 +117,7 @@ namespace Syvenor.HexOrTextInputBox
                     // provider's content; an empty provider gives an empty array and empty text.
                     for(long i = 0; i < hexBox1.ByteProvider.Length; i++)
 		            {
-			            b[i] = (byte)hexBox1.ByteProvider.ReadByte(i);
+			            b[i] = hexBox1.ByteProvider.ReadByte(i);
 		            }
 
                     switch (m_TextEncoding)

@@ -125,8 +125,7 @@ namespace SyveNor.HexViewerControl
                 {
                     this.labelSearchResult.Text = "Searching..."; this.labelSearchResult.Refresh();
                     this.Cursor = Cursors.WaitCursor;
-                    FindEventArgs temp = new FindEventArgs(this.hexOrTextInputBoxExtended1.SequenceToSearchFor, this.hexOrTextInputBoxExtended1.Encoding, this.hexOrTextInputBoxExtended1.CaseSensitiveSearch, this.hexOrTextInputBoxExtended1.ViewMode);
-                    FindRequestEvent(temp);
+                    FindRequestEvent(new FindEventArgs(this.hexOrTextInputBoxExtended1.SequenceToSearchFor, this.hexOrTextInputBoxExtended1.Encoding, this.hexOrTextInputBoxExtended1.CaseSensitiveSearch, this.hexOrTextInputBoxExtended1.ViewMode));
                 }
             }
             else
@@ -163,8 +162,7 @@ namespace SyveNor.HexViewerControl
                 this.labelSearchResult.Text = "Searching...";
                 this.labelSearchResult.Refresh();
                 this.Cursor = Cursors.WaitCursor;
-                FindEventArgs temp = new FindEventArgs(this.hexOrTextInputBoxExtended1.SequenceToSearchFor, this.hexOrTextInputBoxExtended1.Encoding, this.hexOrTextInputBoxExtended1.CaseSensitiveSearch, this.hexOrTextInputBoxExtended1.ViewMode);
-                FindAllRequestEvent(temp);
+                FindAllRequestEvent(new FindEventArgs(this.hexOrTextInputBoxExtended1.SequenceToSearchFor, this.hexOrTextInputBoxExtended1.Encoding, this.hexOrTextInputBoxExtended1.CaseSensitiveSearch, this.hexOrTextInputBoxExtended1.ViewMode));
             }
             else
             {
@@ -196,8 +194,7 @@ namespace SyveNor.HexViewerControl
         {
             if (CaseSensistiveChangedRequestEvent != null)
             {
-                CaseSensitiveChangedEventArgs temp = new CaseSensitiveChangedEventArgs(CaseSensistiveSearch);
-                CaseSensistiveChangedRequestEvent(temp);
+                CaseSensistiveChangedRequestEvent(new CaseSensitiveChangedEventArgs(CaseSensistiveSearch));
             }
         }
 
@@ -225,8 +222,7 @@ namespace SyveNor.HexViewerControl
         {
             if (EncodingChangedRequestEvent != null)
             {
-                EncodingChangedEventArgs temp = new EncodingChangedEventArgs(encoding);
-                EncodingChangedRequestEvent(temp);
+                EncodingChangedRequestEvent(new EncodingChangedEventArgs(encoding));
             }
         }
 
@@ -254,8 +250,7 @@ namespace SyveNor.HexViewerControl
         {
             if (ShowLocationRequestEvent != null)
             {
-                ShowLocationEventArgs temp = new ShowLocationEventArgs(Address);
-                ShowLocationRequestEvent(temp);
+                ShowLocationRequestEvent(new ShowLocationEventArgs(Address));
             }
             else
             {
@@ -301,8 +296,7 @@ namespace SyveNor.HexViewerControl
             if (this.ListBoxFoundLocations.SelectedItem != null)
             {
                 string selection = (string)this.ListBoxFoundLocations.SelectedItem;
-                long temp = long.Parse(selection, System.Globalization.NumberStyles.HexNumber);
-                OnShowLocationRequest(temp);
+                OnShowLocationRequest(long.Parse(selection, System.Globalization.NumberStyles.HexNumber));
             }
         }
 

@@ -278,8 +278,7 @@ namespace Syvenor.HexOrTextInputBox
         {
             if (TextValueChangedEvent != null)
             {
-                TextValueChangedEventArgs e = new TextValueChangedEventArgs(value);
-                TextValueChangedEvent(e);
+                TextValueChangedEvent(new TextValueChangedEventArgs(value));
             }
         }
 
@@ -289,8 +288,7 @@ namespace Syvenor.HexOrTextInputBox
         {
             if (BinaryValueChangedEvent != null)
             {
-                BinaryValueChangedEvenArgs e = new BinaryValueChangedEvenArgs(value);
-                BinaryValueChangedEvent(e);
+                BinaryValueChangedEvent(new BinaryValueChangedEvenArgs(value));
             }
         }
 

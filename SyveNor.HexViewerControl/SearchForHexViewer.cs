@@ -258,7 +258,7 @@ namespace SyveNor.HexViewerControl
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonClose_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -357,7 +357,7 @@ namespace SyveNor.HexViewerControl
             this.buttonClose.TabIndex=13;
             this.buttonClose.Text = "&Close";
             this.buttonClose.UseVisualStyleBackColor = true;
-            this.buttonClose.Click += new System.EventHandler(this.button2_Click);
+            this.buttonClose.Click += new System.EventHandler(this.buttonClose_Click);
             // 
             // labelSearchResult
             // 

@@ -277,16 +277,16 @@ namespace SyveNor.HexViewerControl
             if (e.SearchedValue.Length > 0)
             {
                 this.buttonFind.Enabled = true;
-                this.buttonFundAll.Enabled = true;
+                this.buttonFindAll.Enabled = true;
             }
             else
             {
                 this.buttonFind.Enabled = false;
-                this.buttonFundAll.Enabled = false;
+                this.buttonFindAll.Enabled = false;
             }
         }
 
-        private void buttonFundAll_Click(object sender, EventArgs e)
+        private void buttonFindAll_Click(object sender, EventArgs e)
         {
             OnFindAllRequest();
         }
@@ -333,7 +333,7 @@ namespace SyveNor.HexViewerControl
             this.buttonClose = new System.Windows.Forms.Button();
             this.labelSearchResult = new System.Windows.Forms.Label();
             this.hexOrTextInputBoxExtended1 = new Syvenor.HexOrTextInputBox.HexOrTextInputBoxExtended();
-            this.buttonFundAll = new System.Windows.Forms.Button();
+            this.buttonFindAll = new System.Windows.Forms.Button();
             this.ListBoxFoundLocations = new System.Windows.Forms.ListBox();
             this.SuspendLayout();
             // 
@@ -388,16 +388,16 @@ namespace SyveNor.HexViewerControl
             this.hexOrTextInputBoxExtended1.CaseSensitiveChanged += new Syvenor.HexOrTextInputBox.HexOrTextInputBoxExtended.CaseSensitiveChangedRequestHandler(this.hexOrTextInputBoxExtended1_CaseSensitiveChanged);
             this.hexOrTextInputBoxExtended1.ViewModeChanged += new Syvenor.HexOrTextInputBox.HexOrTextInputBoxExtended.ViewModeChangedRequestHandler(this.hexOrTextInputBoxExtended1_ViewModeChanged);
             // 
-            // buttonFundAll
+            // buttonFindAll
             // 
-            this.buttonFundAll.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.buttonFundAll.Location = new System.Drawing.Point(306, 147);
-            this.buttonFundAll.Name = "buttonFundAll";
-            this.buttonFundAll.Size = new System.Drawing.Size(75, 23);
-            this.buttonFundAll.TabIndex=17;
-            this.buttonFundAll.Text = "&Find All";
-            this.buttonFundAll.UseVisualStyleBackColor = true;
-            this.buttonFundAll.Click += new System.EventHandler(this.buttonFundAll_Click);
+            this.buttonFindAll.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.buttonFindAll.Location = new System.Drawing.Point(306, 147);
+            this.buttonFindAll.Name = "buttonFindAll";
+            this.buttonFindAll.Size = new System.Drawing.Size(75, 23);
+            this.buttonFindAll.TabIndex=17;
+            this.buttonFindAll.Text = "&Find All";
+            this.buttonFindAll.UseVisualStyleBackColor = true;
+            this.buttonFindAll.Click += new System.EventHandler(this.buttonFindAll_Click);
             // 
             // ListBoxFoundLocations
             // 
@@ -414,7 +414,7 @@ namespace SyveNor.HexViewerControl
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(474, 178);
             this.Controls.Add(this.ListBoxFoundLocations);
-            this.Controls.Add(this.buttonFundAll);
+            this.Controls.Add(this.buttonFindAll);
             this.Controls.Add(this.labelSearchResult);
             this.Controls.Add(this.hexOrTextInputBoxExtended1);
             this.Controls.Add(this.buttonClose);
@@ -439,7 +439,7 @@ namespace SyveNor.HexViewerControl
         private System.Windows.Forms.Button buttonClose;
         private HexOrTextInputBoxExtended hexOrTextInputBoxExtended1;
         private System.Windows.Forms.Label labelSearchResult;
-        private System.Windows.Forms.Button buttonFundAll;
+        private System.Windows.Forms.Button buttonFindAll;
         private System.Windows.Forms.ListBox ListBoxFoundLocations;
     }
 }

@@ -43,7 +43,7 @@ namespace HexViewerTests
             {
                 Form dialog = OpenDialog(viewer);
                 Assert.False(Ui.Find<Button>(dialog, "buttonFind").Enabled);
-                Assert.False(Ui.Find<Button>(dialog, "buttonFundAll").Enabled);
+                Assert.False(Ui.Find<Button>(dialog, "buttonFindAll").Enabled);
                 Ui.Type(Ui.Find<TextBox>(dialog), "ab");
                 Assert.True(Ui.Find<Button>(dialog, "buttonFind").Enabled);
 
@@ -72,7 +72,7 @@ namespace HexViewerTests
             {
                 Form dialog = OpenDialog(viewer);
                 Ui.Type(Ui.Find<TextBox>(dialog), "ab");
-                Click(dialog, "buttonFundAll");
+                Click(dialog, "buttonFindAll");
                 ListBox list = Ui.Find<ListBox>(dialog);
                 Assert.Equal(new[] { "00000002", "00000005" }, list.Items.Cast<string>());
                 Assert.StartsWith("Found 2 occurrences", Result(dialog));
@@ -86,7 +86,7 @@ namespace HexViewerTests
                 Assert.Equal("No match found", Result(dialog));
 
                 Ui.Find<TextBox>(dialog).Text = "x";
-                Click(dialog, "buttonFundAll");
+                Click(dialog, "buttonFindAll");
                 Assert.Equal(1000, list.Items.Count);
                 Assert.Contains("showing first 1,000", Result(dialog));
                 Click(dialog, "buttonClose");
